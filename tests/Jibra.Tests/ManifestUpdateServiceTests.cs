@@ -27,7 +27,7 @@ public sealed class ManifestUpdateServiceTests : IDisposable
     public async Task ManifestVersionIsComparedWithTheProgramsOwn(int majorVersionsAhead, bool available)
     {
         var current = typeof(ManifestUpdateService).Assembly.GetName().Version!;
-        var version = new Version(current.Major + majorVersionsAhead, current.Minor, current.Build);
+        var version = new Version(current.Major + majorVersionsAhead, current.Minor, current.Build, current.Revision);
         File.WriteAllText(_manifestPath, $$$"""{"stable": {"version": "{{{version}}}", "downloadUrl": "{{{DownloadUrl}}}"}}""");
 
         var result = await new ManifestUpdateService("stable", _manifestUri).CheckForUpdatesAsync();
