@@ -14,6 +14,7 @@ public partial class App : Application
     /// on the same machine can run their own instance.
     /// </summary>
     private const string SingleInstanceMutexName = @"Local\Jibra.SingleInstance";
+    internal const string CheckoutUrl = "https://store.example/checkout/buy/CHECKOUT_ID_PLACEHOLDER";
 
     private Mutex? _singleInstanceMutex;
     private bool _ownsSingleInstanceMutex;
@@ -266,7 +267,7 @@ public partial class App : Application
 
         var message = GetLicenseRequiredMessage(status);
         _licenseRequiredWindow = new LicenseRequiredWindow(message);
-        _licenseRequiredWindow.BuyRequested += (_, _) => OpenExternal("https://store.example/checkout/buy/CHECKOUT_ID_PLACEHOLDER");
+        _licenseRequiredWindow.BuyRequested += (_, _) => OpenExternal(CheckoutUrl);
         _licenseRequiredWindow.EnterLicenseRequested += (_, _) => ShowSettingsWindow();
         _licenseRequiredWindow.Closed += (_, _) =>
         {
@@ -291,7 +292,7 @@ public partial class App : Application
         };
     }
 
-    private static void OpenExternal(string target)
+    internal static void OpenExternal(string? target)
     {
         if (string.IsNullOrWhiteSpace(target))
         {

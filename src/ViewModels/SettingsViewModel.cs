@@ -1,7 +1,6 @@
 using Jibra.Models;
 using Jibra.Services;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 namespace Jibra.ViewModels;
@@ -81,7 +80,7 @@ public class SettingsViewModel : INotifyPropertyChanged
 
     public void ResetHotkeyToDefault() => HotkeyText = new HotkeySettings().ToString();
 
-    public void OpenCheckout() => OpenExternal("https://store.example/checkout/buy/CHECKOUT_ID_PLACEHOLDER");
+    public void OpenCheckout() => App.OpenExternal(App.CheckoutUrl);
 
     public Task<LicenseStatus> ActivateLicenseKeyAsync() => ShowLicenseStatusAsync(_licensingService.ActivateLicenseKeyAsync(LicenseKey));
 
@@ -96,7 +95,7 @@ public class SettingsViewModel : INotifyPropertyChanged
         UpdateStatusText = result.Message;
     }
 
-    public void OpenUpdateDownload() => OpenExternal(_downloadUrl);
+    public void OpenUpdateDownload() => App.OpenExternal(_downloadUrl);
 
     public Task SetDevelopmentLicenseStateAsync(LicenseState state) =>
         IsLicenseTestMode ? ShowLicenseStatusAsync(_licensingService.SetDevelopmentStateAsync(state)) : Task.CompletedTask;
@@ -106,14 +105,6 @@ public class SettingsViewModel : INotifyPropertyChanged
         var status = await request;
         LicenseStatusText = status.Message;
         return status;
-    }
-
-    private static void OpenExternal(string? target)
-    {
-        if (!string.IsNullOrWhiteSpace(target))
-        {
-            Process.Start(new ProcessStartInfo { FileName = target, UseShellExecute = true });
-        }
     }
 
     private void Set<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
