@@ -49,4 +49,14 @@ public class LicensingTests
         Assert.Equal(LicenseState.Trial, (await service.DeactivateLicenseAsync()).State);
         Assert.DoesNotContain("JIBRA-REVOKED", File.ReadAllText(_licensePath));
     }
+
+    [Fact]
+    public async Task UnreachableServerWithoutRecentValidationIsUnknown()
+    {
+        WriteLicenseFile(3, "JIBRA-KEY");
+        var closedPort = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:1/") };
+        var service = new LocalTrialLicensingService(apiClient: new LemonSqueezyLicenseApiClient(closedPort));
+
+        Assert.Equal(LicenseState.Unknown, (await service.GetConversionEntitlementAsync()).State);
+    }
 }
